@@ -134,12 +134,9 @@ namespace UnityEngine
             {
                 Call(behaviour, "Start");
             }
-            foreach (MonoBehaviour behaviour in live.Where(b => _started.Contains(b)))
+            foreach (MonoBehaviour behaviour in live.Where(b => b.enabled && _started.Contains(b)))
             {
-                if (behaviour.enabled)
-                {
-                    Call(behaviour, "Update");
-                }
+                Call(behaviour, "Update");
             }
             foreach ((IEnumerator Routine, Func<bool> Ready) due in waiting.Where(w => w.Ready()))
             {
