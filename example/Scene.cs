@@ -61,17 +61,18 @@ public class Scene
         string[] parts = line.Split('=', 2);
         string[] path = parts[0].Trim().Split('.');
         MonoBehaviour target = Behaviours.First(b => b.GetType().Name == path[0]);
+        FieldInfo field = target.GetType().GetField(path[1]);
         if (parts.Length == 1)
         {
             target.GetType().GetMethod(path[1]).Invoke(target, null);
         }
-        else if (target.GetType().GetField(path[1]).GetValue(target) is Text text)
+        else if (field.GetValue(target) is Text text)
         {
             text.text = parts[1];
         }
         else
         {
-            target.GetType().GetField(path[1]).SetValue(target, parts[1]);
+            field.SetValue(target, parts[1]);
         }
     }
 
