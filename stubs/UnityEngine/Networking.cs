@@ -9,8 +9,12 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest
     {
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
+
         private static readonly HttpClient _client = new HttpClient();
         private string _url;
+
+        public Result result { get; private set; }
 
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 
@@ -24,15 +28,17 @@ namespace UnityEngine.Networking
             return new AsyncOperation(Fetch());
         }
 
-        // As in Unity, a failed request does not throw: it is printed and leaves no data.
+        // As in Unity, a failed request does not throw: it is printed, leaves no data and sets result.
         private async Task Fetch()
         {
             try
             {
                 downloadHandler.Receive(await _client.GetByteArrayAsync(_url));
+                result = Result.Success;
             }
             catch (Exception e)
             {
+                result = e is HttpRequestException { StatusCode: not null } ? Result.ProtocolError : Result.ConnectionError;
                 Console.WriteLine("UnityWebRequest " + _url + ": " + e.Message);
             }
         }

@@ -43,7 +43,8 @@ public class LauncherTests : IDisposable
             while (true)
             {
                 HttpListenerContext context = await _server.GetContextAsync();
-                await context.Response.OutputStream.WriteAsync(_served[context.Request.Url.AbsolutePath.Trim('/')]);
+                context.Response.StatusCode = _served.TryGetValue(context.Request.Url.AbsolutePath.Trim('/'), out byte[] body) ? 200 : 404;
+                await context.Response.OutputStream.WriteAsync(body ?? Array.Empty<byte>());
                 context.Response.Close();
             }
         });
@@ -201,11 +202,25 @@ public class LauncherTests : IDisposable
     }
 
     [Fact]
+    public void VersionCheckThatFailsIsShown()
+    {
+        Scene scene = Play(Scene.Load("Launcher.Version_Url=" + _url + "missing"), Register + LogIn);
+
+        Assert.Equal("Version Check Failed.", scene.Launcher.Kb.text);
+        Assert.False(scene.Launcher.Button_Games.activeSelf || scene.Launcher.New_Version.activeSelf);
+    }
+
+    [Fact]
     public void DownloadTheUpdateUnpacksItSavesAndQuits()
     {
         Script("DeleteFiles.bat", "deleted");
         string package = Serve("update.zip", Zip(("VelraRix-Test/UnityDll.zip", Encoding.Latin1.GetString(Zip(("UnityPlayer.dll", "")))), ("VelraRix-Test/VelraRixProgram_Data/sharedassets0.assets.resS.zip", Encoding.Latin1.GetString(Zip(("sharedassets0.assets.resS", ""))))));
-        Scene scene = Play(Checked("0.0.2", "Launcher.Temp_Path=temp", "Launcher.Download_Url=" + package), "Launcher.StartDownload");
+        Scene scene = Play(Checked("0.0.2", "Launcher.Temp_Path=temp", "Launcher.Download_Url=" + _url + "missing"), "Launcher.StartDownload");
+
+        Assert.False(scene.Launcher.Loading.gameObject.activeSelf || Engine.Quit);
+        Assert.Equal("Download Failed.", scene.Launcher.Kb.text);
+
+        Play(scene, "Launcher.Download_Url=" + package + "|Launcher.StartDownload");
 
         Assert.True(scene.Launcher.Loading.gameObject.activeSelf);
         Assert.Equal(3, Directory.GetFiles("temp", "*", SearchOption.AllDirectories).Length);
@@ -282,11 +297,13 @@ public class LauncherTests : IDisposable
     [Fact]
     public void DownloadGameUnpacksItAndShowsPlayAndDelete()
     {
-        Scene scene = Scene.Load("SpiritSanctuary.Download_Url=" + Serve("game.zip", Zip(("SpiritSanctuary/Spirit Sanctuary.exe", ""), ("ApplyPatch.bat", ""))));
+        Scene scene = Play(Scene.Load("SpiritSanctuary.Download_Url=" + _url + "missing"), "SpiritSanctuary.Download");
 
         Assert.False(scene.Game.Play_Button.activeSelf || scene.Game.Delete_Button.activeSelf);
+        Assert.True(scene.Game.Download_Button.enabled);
+        Assert.Equal("Download Failed.", scene.Game.Progress_Text.text);
 
-        scene.Enter("SpiritSanctuary.Download");
+        Play(scene, "SpiritSanctuary.Download_Url=" + Serve("game.zip", Zip(("SpiritSanctuary/Spirit Sanctuary.exe", ""), ("ApplyPatch.bat", ""))) + "|SpiritSanctuary.Download");
 
         Assert.False(scene.Game.Download_Button.enabled);
         Assert.Equal(2, Directory.GetFileSystemEntries(Folder).Length);

@@ -197,6 +197,12 @@ public class Launcher : MonoBehaviour
         UnityWebRequest versionRequest = UnityWebRequest.Get(Version_Url);
         yield return versionRequest.SendWebRequest();
 
+        if (versionRequest.result != UnityWebRequest.Result.Success)
+        {
+            Kb.text = "Version Check Failed.";
+            yield break;
+        }
+
         using (MemoryStream memoryStream = new MemoryStream(versionRequest.downloadHandler.data))
         {
             using (ZipArchive archive = new ZipArchive(memoryStream))
@@ -247,6 +253,13 @@ public class Launcher : MonoBehaviour
         request.downloadHandler = new DownloadHandlerFile(zipPath);
 
         yield return request.SendWebRequest();
+
+        if (request.result != UnityWebRequest.Result.Success)
+        {
+            Loading.gameObject.SetActive(false);
+            Kb.text = "Download Failed.";
+            yield break;
+        }
 
         ZipFile.ExtractToDirectory(Temp_Path + "/VelraRix-Test.zip", Temp_Path);
 

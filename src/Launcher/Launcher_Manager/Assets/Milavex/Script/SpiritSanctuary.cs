@@ -58,6 +58,13 @@ public class SpiritSanctuary : MonoBehaviour
 
         yield return request.SendWebRequest();
 
+        if (request.result != UnityWebRequest.Result.Success)
+        {
+            Download_Button.enabled = true;
+            Progress_Text.text = "Download Failed.";
+            yield break;
+        }
+
         ZipFile.ExtractToDirectory(Path1, "C:/Users/Public/VelraRix");
         File.Delete(Path1);
         File.Delete("C:/Users/Public/VelraRix/ApplyPatch.bat");
