@@ -21,7 +21,7 @@ public class Launcher : MonoBehaviour
     public GameObject Target;
     private Player _player;
 
-    private int Year;
+    private int Current_Year;
     private string Latest_Version;
     public Slider Progress_Bar;
     public Text Kb;
@@ -70,7 +70,7 @@ public class Launcher : MonoBehaviour
 
     private void Start()
     {
-        Year = System.DateTime.Now.Year;
+        Current_Year = System.DateTime.Now.Year;
 
         Resolution _resolution = Screen.currentResolution;
         int _width = _resolution.width;
@@ -88,7 +88,7 @@ public class Launcher : MonoBehaviour
 
         if (IsLogin)
         {
-            StartCoroutine(ControlVerrsion());
+            StartCoroutine(ControlVersion());
             Account_Image.SetActive(true);
             IsLogged = true;
             _player.SavePlayer();
@@ -133,7 +133,7 @@ public class Launcher : MonoBehaviour
 
     }
 
-    IEnumerator ControlVerrsion()
+    IEnumerator ControlVersion()
     {
         yield return new WaitForSeconds(0.1f);
         Launcher_Version.text = _player.Version_Launcher;
@@ -159,9 +159,9 @@ public class Launcher : MonoBehaviour
                 yield return null;
             }
 
-            foreach (string _dirctoryPath in Directory.GetDirectories(Temp_Path + "/VelraRix-Test", "*", SearchOption.AllDirectories))
+            foreach (string _directoryPath in Directory.GetDirectories(Temp_Path + "/VelraRix-Test", "*", SearchOption.AllDirectories))
             {
-                Directory.CreateDirectory(_dirctoryPath.Replace(Temp_Path + "/VelraRix-Test", _player.Initial_Path));
+                Directory.CreateDirectory(_directoryPath.Replace(Temp_Path + "/VelraRix-Test", _player.Initial_Path));
             }
 
             foreach (string _newPath in Directory.GetFiles(Temp_Path + "/VelraRix-Test", "*.*", SearchOption.AllDirectories))
@@ -414,7 +414,7 @@ public class Launcher : MonoBehaviour
         {
             if (CorrectMonth && Month >= 1 && Month <= 12)
             {
-                if (CorrectYear && Year >= 1980 &&  Year <= this.Year)
+                if (CorrectYear && Year >= 1980 &&  Year <= Current_Year)
                 {
                     _player.Account_Day = _Day.text;
                     _player.Account_Month = _Month.text;

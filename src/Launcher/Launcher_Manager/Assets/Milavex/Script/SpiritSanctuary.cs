@@ -52,9 +52,9 @@ public class SpiritSanctuary : MonoBehaviour
     IEnumerator DownloadGame()
     {
         UnityWebRequest request = UnityWebRequest.Get(Download_Url);
-        string Path1 = "C:/Users/Public/VelraRix/SpiritSanctuary.zip";
+        string Zip_Path = "C:/Users/Public/VelraRix/SpiritSanctuary.zip";
 
-        request.downloadHandler = new DownloadHandlerFile(Path1);
+        request.downloadHandler = new DownloadHandlerFile(Zip_Path);
 
         yield return request.SendWebRequest();
 
@@ -65,8 +65,8 @@ public class SpiritSanctuary : MonoBehaviour
             yield break;
         }
 
-        ZipFile.ExtractToDirectory(Path1, "C:/Users/Public/VelraRix");
-        File.Delete(Path1);
+        ZipFile.ExtractToDirectory(Zip_Path, "C:/Users/Public/VelraRix");
+        File.Delete(Zip_Path);
         File.Delete("C:/Users/Public/VelraRix/ApplyPatch.bat");
         Progress_Bar.value = Progress_Bar.maxValue;
         Progress_Text.text = "Download Complete.";
