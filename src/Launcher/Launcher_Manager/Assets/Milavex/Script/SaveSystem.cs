@@ -14,15 +14,11 @@ public class SaveSystem
 
     public static PlayerData LoadPlayer()
     {
-        string _path = File_DataPath;
-
-        if(File.Exists(_path))
+        if(File.Exists(File_DataPath))
         {
             try
             {
-                PlayerData _data = JsonUtility.FromJson<PlayerData>(File.ReadAllText(_path));
-
-                return _data;
+                return JsonUtility.FromJson<PlayerData>(File.ReadAllText(File_DataPath));
             }
             catch (System.ArgumentException)
             {
