@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI components that the scripts call. Written from what the scripts call.
+// Stand-in for Unity's UI components, written from what the scripts call.
 namespace UnityEngine.UI
 {
     public class Text : Behaviour

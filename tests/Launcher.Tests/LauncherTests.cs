@@ -1,4 +1,4 @@
-// One test for each job in ../shared/jobs.md, then the rules they rest on, through the start's scene,
+// One test for each of the launcher's jobs, then the rules they rest on, through the start's scene,
 // each in a working folder of its own with an update server on 127.0.0.1.
 using System;
 using System.Collections.Generic;
